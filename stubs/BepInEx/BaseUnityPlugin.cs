@@ -48,16 +48,16 @@ namespace BepInEx.Logging
 {
     public sealed class ManualLogSource
     {
+        private readonly string sourceName;
+
         public ManualLogSource(string sourceName)
         {
-            this.SourceName = sourceName;
+            this.sourceName = sourceName;
         }
-
-        public string SourceName { get; }
 
         public void LogError(object data)
         {
-            Console.WriteLine("[Error  :" + this.SourceName + "] " + data);
+            Console.WriteLine("[Error  :" + this.sourceName + "] " + data);
         }
     }
 }

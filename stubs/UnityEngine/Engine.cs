@@ -10,24 +10,16 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
-        Delete = 127,
         Insert = 277,
         Home = 278,
-        End = 279,
-        PageUp = 280,
-        PageDown = 281,
         F7 = 288,
-        LeftShift = 304,
-        LeftControl = 306,
-        LeftAlt = 308
+        LeftControl = 306
     }
 
     public enum CursorLockMode
     {
         None = 0,
-        Locked = 1,
-        Confined = 2
+        Locked = 1
     }
 
     public static class Engine

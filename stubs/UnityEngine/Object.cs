@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
         DontSave = 52
     }
 
@@ -109,7 +108,6 @@ namespace UnityEngine
         {
             foreach (Transform child in this.transform.Children.ToArray())
                 Destroy(child.gameObject);
-            this.transform.parent = null;
             foreach (Component component in this.Components)
                 Destroy(component);
         }
@@ -185,14 +183,9 @@ namespace UnityEngine
             get => this.parentTransform;
             set
             {
-                Vector3 position = this.position;
-                Quaternion rotation = this.rotation;
-                if (this.parentTransform != null)
-                    this.parentTransform.Children.Remove(this);
                 this.parentTransform = value;
                 if (value != null)
                     value.Children.Add(this);
-                this.SetPositionAndRotation(position, rotation);
             }
         }
 
