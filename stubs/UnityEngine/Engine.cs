@@ -48,11 +48,11 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            MonoBehaviour[] behaviours = Object.Live.OfType<MonoBehaviour>().OrderBy(item => item.Order).ToArray();
             foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate", "OnGUI" })
             {
                 if (message == "OnGUI")
                     GUI.Drawn.Clear();
-                MonoBehaviour[] behaviours = Object.Live.OfType<MonoBehaviour>().OrderBy(item => item.Order).ToArray();
                 foreach (MonoBehaviour behaviour in behaviours)
                 {
                     if (behaviour != null && behaviour.gameObject.activeInHierarchy)
