@@ -62,6 +62,14 @@ namespace Alranix.FirstPerson
             float limit = distance * distance;
             Transform playerView = player.View == null ? null : player.View.transform;
             SpriteRenderer[] renderers = Resources.FindObjectsOfTypeAll<SpriteRenderer>();
+            List<SpriteRenderer> lost = new List<SpriteRenderer>();
+            foreach (SpriteRenderer renderer in this.surfaces.Keys)
+            {
+                if (renderer == null)
+                    lost.Add(renderer);
+            }
+            foreach (SpriteRenderer renderer in lost)
+                this.surfaces.Remove(renderer);
 
             foreach (SpriteRenderer renderer in renderers)
             {
@@ -125,7 +133,10 @@ namespace Alranix.FirstPerson
             public void Synchronize()
             {
                 if (this.renderer == null)
+                {
+                    this.Dispose();
                     return;
+                }
 
                 Material current = this.renderer.sharedMaterial;
                 if (current == this.owned)

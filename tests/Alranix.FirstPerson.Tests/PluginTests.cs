@@ -241,9 +241,14 @@ namespace Alranix.FirstPerson.Tests
             Assert.All(sprites, item => Assert.True(Upright(item)));
             Assert.NotSame(original, sprites[0].sharedMaterial);
             Assert.Equal(0f, original.GetFloat("_ForceVertical"));
+            Material copy = sprites[1].sharedMaterial;
+            Object.Destroy(sprites[1].gameObject);
+            Frames(121);
+            Assert.True(copy == null);
+            Assert.Equal(1, Service.ConvertedCount);
             Engine.Press(KeyCode.Insert);
             Frames(1);
-            Assert.All(sprites, item => Assert.Same(original, item.sharedMaterial));
+            Assert.Same(original, sprites[0].sharedMaterial);
         }
 
         [Fact]
