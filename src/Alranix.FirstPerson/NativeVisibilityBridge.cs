@@ -10,7 +10,7 @@ namespace Alranix.FirstPerson
         private static NativeVisibilityBridge active;
 
         private readonly Func<bool> enabled;
-        private readonly Action applyCamera;
+        private readonly Action prepareCamera;
         private readonly Harmony harmony;
         private bool preparing;
         private bool disposed;
@@ -23,7 +23,7 @@ namespace Alranix.FirstPerson
                 throw new InvalidOperationException("First-person visibility is already attached.");
 
             this.enabled = isEnabled;
-            this.applyCamera = prepareCamera;
+            this.prepareCamera = prepareCamera;
             this.harmony = new Harmony(PatchIdentifier);
 
             try
@@ -65,7 +65,7 @@ namespace Alranix.FirstPerson
             bridge.preparing = true;
             try
             {
-                bridge.applyCamera();
+                bridge.prepareCamera();
             }
             finally
             {
