@@ -78,7 +78,7 @@ namespace Alranix.FirstPerson
                 Scene scene = renderer.gameObject.scene;
                 if (!scene.IsValid())
                     continue;
-                if (!renderer.gameObject.scene.isLoaded
+                if (!scene.isLoaded
                     || !renderer.gameObject.activeInHierarchy
                     || renderer.gameObject.layer == 5
                     || renderer.sprite == null)
