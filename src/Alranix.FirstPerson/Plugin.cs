@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Alranix.FirstPerson
 {
-    [BepInPlugin("alranix.graveyardkeeper2.firstperson", "Alranix First Person", "0.1.1")]
+    [BepInPlugin(Identifier, "Alranix First Person", "0.1.1")]
     public sealed class Plugin : BaseUnityPlugin
     {
         public const string Identifier = "alranix.graveyardkeeper2.firstperson";
